@@ -5,6 +5,7 @@ using System.Data;
 using System.Text;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
+using Index = Microsoft.SqlServer.Management.Smo.Index;
 
 namespace SQLServerDDLExtract
 {
