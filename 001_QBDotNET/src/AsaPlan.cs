@@ -25,6 +25,16 @@ namespace QBDotNET {
 
     [XmlTypeAttribute(AnonymousType=true)]
     [Serializable()]
+    public class AsaQuery {
+        /// <summary>
+        /// The root operator(s) of this query's plan tree.
+        /// </summary>
+        [XmlElement(ElementName="operator", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public AsaOperator[] asaOperator { get; set; }
+    }
+
+    [XmlTypeAttribute(AnonymousType=true)]
+    [Serializable()]
     public class AsaOperator {
         /// <summary>
         /// Operators nest recursively: each "operator" element may hold child "operator" elements,
