@@ -22,9 +22,14 @@ namespace Tests
         }
 
         [Fact]
-        public void TableDDLWithoutConnectionReturnsInternalError()
+        public void MethodsWithoutConnectionReportFailure()
         {
-            Assert.StartsWith("Internal Error", new DDLExtract().TableDDL("master", "dbo", "t"));
+            DDLExtract extract = new DDLExtract();
+
+            Assert.StartsWith("Internal Error", extract.TableDDL("master", "dbo", "t"));
+            Assert.StartsWith("Internal Error", extract.TableDDL("master", "dbo", "t", true));
+            Assert.Equal("-1", extract.GetBackupLocation());
+            Assert.False(string.IsNullOrEmpty(extract.GetLastError()));
         }
     }
 }

@@ -108,9 +108,9 @@ namespace SQLServerDDLExtract
 
         public void DBDisconnect()
         {
-            // Throws if no connection is held, since theServer is null then. Calling this twice in
-            // a row also throws.
-            theServer.ConnectionContext.Disconnect();
+            // Does nothing when no connection is held, so the finally blocks that call it keep
+            // the error they caught and return their failure value.
+            theServer?.ConnectionContext.Disconnect();
             theServer = null;
         }
 
