@@ -163,13 +163,9 @@ namespace SQLServerDDLExtract
             {
                 Database db = theServer.Databases[database];
                 StringBuilder sb = new StringBuilder();
-                FileGroup fg;
 
-                foreach (var item in db.FileGroups)
+                foreach (FileGroup fg in db.FileGroups)
                 {
-                    // The FileGroups enumerator yields object, so each item is cast before Name is
-                    // read.
-                    fg = (FileGroup)item;
                     sb.Append(fg.Name);
                     sb.Append(",");
                 }
@@ -359,7 +355,7 @@ namespace SQLServerDDLExtract
                 Backup backup = new Backup();
 
                 backup.Database = database;
-                backup.Action = Microsoft.SqlServer.Management.Smo.BackupActionType.Database;
+                backup.Action = BackupActionType.Database;
                 backup.BackupSetDescription = description;
                 backup.BackupSetName = name;
                 backup.CopyOnly = copyOnly;
